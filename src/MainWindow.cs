@@ -24,6 +24,8 @@ namespace MarkMermaid
         public MainWindow()
         {
             InitializeComponent();
+            ThemeDarkMenuItem.IsChecked = ThemeManager.CurrentTheme == AppTheme.Dark;
+            ThemeLightMenuItem.IsChecked = ThemeManager.CurrentTheme == AppTheme.Light;
             _viewModel = new ViewModels.DocumentViewModel();
             DataContext = _viewModel;
 
@@ -132,6 +134,7 @@ namespace MarkMermaid
             if (_editorInitialized && _previewInitialized)
             {
                 SetEditorContent(_viewModel.Content);
+                ApplyThemeToWebViews();
             }
         }
 
@@ -141,7 +144,8 @@ namespace MarkMermaid
             if (_editorInitialized && _previewInitialized)
             {
                 SetEditorContent(_viewModel.Content);
-                UpdatePreview(_viewModel.Content);
+                // Applies the current theme, then updates the preview.
+                ApplyThemeToWebViews();
             }
         }
 
@@ -531,13 +535,18 @@ namespace MarkMermaid
         li { margin: 0.3em 0; }
         img { max-width: 100%; }
         .mermaid { background: #2D2D2D; padding: 16px; border-radius: 6px; margin: 1em 0; }
+        body.light { background: #FFFFFF; color: #1E1E1E; }
+        body.light h1, body.light h2, body.light h3, body.light h4, body.light h5, body.light h6 { color: #1E1E1E; }
+        body.light code, body.light pre, body.light th, body.light .mermaid { background: #F5F5F5; }
+        body.light pre code { background: none; }
+        body.light h1, body.light h2, body.light th, body.light td, body.light hr { border-color: #E0E0E0; }
         @media print {
             body { background: white; color: black; }
             pre, code, .mermaid { background: #f5f5f5; }
             h1, h2, h3, h4, h5, h6 { color: black; }
         }
     </style>
-    <link rel=""stylesheet"" href=""https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/styles/github-dark.min.css"">
+    <link id=""hljs-theme"" rel=""stylesheet"" href=""https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/styles/github-dark.min.css"">
     <script src=""https://cdnjs.cloudflare.com/ajax/libs/marked/12.0.1/marked.min.js""></script>
     <script src=""https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/highlight.min.js""></script>
     <script src=""https://cdnjs.cloudflare.com/ajax/libs/mermaid/10.9.0/mermaid.min.js""></script>
@@ -587,6 +596,12 @@ namespace MarkMermaid
         function setScrollPosition(position) {
             var top = position * (document.body.scrollHeight - window.innerHeight);
             window.scrollTo(0, top);
+        }
+
+        function setTheme(isDark, mermaidTheme) {
+            document.body.className = isDark ? 'dark' : 'light';
+            document.getElementById('hljs-theme').href = 'https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/styles/' + (isDark ? 'github-dark' : 'github') + '.min.css';
+            mermaid.initialize({ startOnLoad: false, theme: mermaidTheme });
         }
     </script>
 </body>
