@@ -9,10 +9,15 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Markdig;
+using Markdig.Renderers;
+using Markdig.Renderers.Html;
 using MarkMermaid.Models;
+using MarkMermaid.Services;
 using Microsoft.Win32;
 using System;
 using System.IO;
+using System.Net;
 
 namespace MarkMermaid.ViewModels;
 
@@ -183,9 +188,74 @@ public partial class DocumentViewModel : ObservableObject
 
         if (dialog.ShowDialog() == true)
         {
-            System.Windows.MessageBox.Show("HTML export completed!", "Export",
-                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+            try
+            {
+                File.WriteAllText(dialog.FileName, BuildExportHtml());
+                System.Windows.MessageBox.Show("HTML export completed!", "Export",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show($"Error exporting file: {ex.Message}", "Error",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            }
         }
+    }
+
+    /// <summary>
+    /// One standalone page of Content in the current theme's colours. The advanced extensions give
+    /// tables and turn ```mermaid blocks into div.mermaid, which mermaid renders on load; the
+    /// scripts come from the same CDN versions as the preview page.
+    /// </summary>
+    private string BuildExportHtml()
+    {
+        var pipeline = new MarkdownPipelineBuilder().UseAdvancedExtensions().Build();
+        var body = new StringWriter();
+        var renderer = new HtmlRenderer(body);
+        pipeline.Setup(renderer);
+        // The diagram extension writes mermaid blocks as <pre class="mermaid">; the preview uses a div.
+        var codeBlocks = renderer.ObjectRenderers.FindExact<CodeBlockRenderer>()!;
+        codeBlocks.BlockMapping.Remove("mermaid");
+        codeBlocks.BlocksAsDiv.Add("mermaid");
+        renderer.Render(Markdown.Parse(Content, pipeline));
+        var bg = ThemeManager.GetPreviewBackgroundColor();
+        var text = ThemeManager.GetPreviewTextColor();
+        var code = ThemeManager.GetPreviewCodeBackground();
+        var border = ThemeManager.GetPreviewBorderColor();
+        return $$"""
+            <!DOCTYPE html>
+            <html>
+            <head>
+                <meta charset="UTF-8">
+                <title>{{WebUtility.HtmlEncode(Title)}}</title>
+                <style>
+                    body { background: {{bg}}; color: {{text}}; font-family: -apple-system, BlinkMacSystemFont, 'Segoe UI', Roboto, sans-serif; font-size: 15px; line-height: 1.6; padding: 20px; }
+                    h1, h2 { border-bottom: 1px solid {{border}}; padding-bottom: 0.3em; }
+                    a { color: #438BA8; }
+                    code { background: {{code}}; padding: 2px 6px; border-radius: 3px; font-family: 'Cascadia Code', Consolas, monospace; }
+                    pre { background: {{code}}; padding: 16px; border-radius: 6px; overflow-x: auto; }
+                    pre code { padding: 0; background: none; }
+                    blockquote { border-left: 4px solid #438BA8; padding-left: 16px; margin: 1em 0; color: #9E9E9E; }
+                    table { border-collapse: collapse; width: 100%; }
+                    th, td { border: 1px solid {{border}}; padding: 8px 12px; text-align: left; }
+                    th { background: {{code}}; }
+                    hr { border: none; border-top: 1px solid {{border}}; }
+                    img { max-width: 100%; }
+                    .mermaid { background: {{code}}; padding: 16px; border-radius: 6px; }
+                </style>
+                <link rel="stylesheet" href="https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/styles/{{ThemeManager.GetHighlightTheme()}}.min.css">
+                <script src="https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/highlight.min.js"></script>
+                <script src="https://cdnjs.cloudflare.com/ajax/libs/mermaid/10.9.0/mermaid.min.js"></script>
+            </head>
+            <body>
+            {{body}}
+            <script>
+                mermaid.initialize({ startOnLoad: true, theme: '{{ThemeManager.GetMermaidTheme()}}' });
+                hljs.highlightAll();
+            </script>
+            </body>
+            </html>
+            """;
     }
 
     [RelayCommand]
