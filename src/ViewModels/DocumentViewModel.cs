@@ -3,7 +3,7 @@
  * positions. It also exposes commands for new, open, save, save-as, HTML export and print. Any
  * change to Content marks the document modified and raises ContentChanged, so New and Open reset
  * the flag afterwards and then raise DocumentLoaded for listeners to refresh. SaveDocument hands
- * over to SaveDocumentAs when there is no path, and NewDocument reads IsModified after saving to
+ * over to SaveDocumentAs when there is no path, and New and Open read IsModified after saving to
  * learn whether the save worked. Editor scroll changes are copied to the preview position under
  * the IsSyncingScroll guard, and Print only raises PrintRequested.
  */
@@ -95,6 +95,25 @@ public partial class DocumentViewModel : ObservableObject
     [RelayCommand]
     private void OpenDocument()
     {
+        // The same save prompt as NewDocument, so opening a file does not drop unsaved edits.
+        if (IsModified)
+        {
+            var result = System.Windows.MessageBox.Show(
+                "Do you want to save changes before opening another document?",
+                "MISATOR MarkdownEditor",
+                System.Windows.MessageBoxButton.YesNoCancel,
+                System.Windows.MessageBoxImage.Question);
+
+            if (result == System.Windows.MessageBoxResult.Yes)
+            {
+                SaveDocument();
+                if (IsModified)
+                    return;
+            }
+            else if (result == System.Windows.MessageBoxResult.Cancel)
+                return;
+        }
+
         var dialog = new OpenFileDialog
         {
             Filter = "Markdown Files (*.md;*.markdown)|*.md;*.markdown|Text Files (*.txt)|*.txt|All Files (*.*)|*.*",
