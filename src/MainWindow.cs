@@ -42,6 +42,7 @@ namespace MarkMermaid
 
             // Subscribe to theme changes
             ThemeManager.ThemeChanged += OnThemeChanged;
+            Closed += (s, e) => ThemeManager.ThemeChanged -= OnThemeChanged;
 
             // Apply native title bar theme once the window handle exists
             SourceInitialized += (s, e) => ApplyTitleBarTheme(ThemeManager.CurrentTheme == AppTheme.Dark);
@@ -105,6 +106,7 @@ namespace MarkMermaid
                 EditorWebView.CoreWebView2.Settings.AreDevToolsEnabled = true;
 
                 EditorWebView.CoreWebView2.WebMessageReceived += EditorWebView_WebMessageReceived;
+                EditorWebView.CoreWebView2.NavigationCompleted += EditorNavigationCompleted;
 
                 var editorHtml = GetEmbeddedResource("editor.html");
                 EditorWebView.CoreWebView2.NavigateToString(editorHtml);
@@ -115,12 +117,10 @@ namespace MarkMermaid
                 PreviewWebView.CoreWebView2.Settings.IsWebMessageEnabled = true;
 
                 PreviewWebView.CoreWebView2.WebMessageReceived += PreviewWebView_WebMessageReceived;
+                PreviewWebView.CoreWebView2.NavigationCompleted += PreviewNavigationCompleted;
 
                 var previewHtml = GetEmbeddedResource("preview.html");
                 PreviewWebView.CoreWebView2.NavigateToString(previewHtml);
-
-                EditorWebView.CoreWebView2.NavigationCompleted += EditorNavigationCompleted;
-                PreviewWebView.CoreWebView2.NavigationCompleted += PreviewNavigationCompleted;
             }
             catch (Exception ex)
             {
@@ -169,7 +169,7 @@ namespace MarkMermaid
             return reader.ReadToEnd();
         }
 
-        private void EditorWebView_WebMessageReceived(object? sender, CoreWebView2WebMessageReceivedEventArgs e)
+        private async void EditorWebView_WebMessageReceived(object? sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
             try
             {
@@ -190,7 +190,7 @@ namespace MarkMermaid
                     if (double.TryParse(message.Substring(7), NumberStyles.Float, CultureInfo.InvariantCulture, out double position))
                     {
                         _isSyncingScroll = true;
-                        SyncPreviewScroll(position);
+                        await SyncPreviewScroll(position);
                         _isSyncingScroll = false;
                     }
                 }
@@ -198,7 +198,7 @@ namespace MarkMermaid
             catch { }
         }
 
-        private void PreviewWebView_WebMessageReceived(object? sender, CoreWebView2WebMessageReceivedEventArgs e)
+        private async void PreviewWebView_WebMessageReceived(object? sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
             try
             {
@@ -209,7 +209,7 @@ namespace MarkMermaid
                     if (double.TryParse(message.Substring(7), NumberStyles.Float, CultureInfo.InvariantCulture, out double position))
                     {
                         _isSyncingScroll = true;
-                        SyncEditorScroll(position);
+                        await SyncEditorScroll(position);
                         _isSyncingScroll = false;
                     }
                 }
@@ -248,14 +248,14 @@ namespace MarkMermaid
             UpdateCharCount(_viewModel.Content.Length);
         }
 
-        private async void SyncPreviewScroll(double position)
+        private async System.Threading.Tasks.Task SyncPreviewScroll(double position)
         {
             if (!_previewInitialized) return;
             // Use CoreWebView2.ExecuteScriptAsync for direct communication with WebView2
             await PreviewWebView.CoreWebView2.ExecuteScriptAsync($"setScrollPosition({position.ToString(CultureInfo.InvariantCulture)})");
         }
 
-        private async void SyncEditorScroll(double position)
+        private async System.Threading.Tasks.Task SyncEditorScroll(double position)
         {
             if (!_editorInitialized) return;
             // Use CoreWebView2.ExecuteScriptAsync for direct communication with WebView2
@@ -299,6 +299,8 @@ namespace MarkMermaid
                 if (result == MessageBoxResult.Yes)
                 {
                     _viewModel.SaveDocumentCommand.Execute(null);
+                    // A failed or cancelled save leaves IsModified set; keep the window open then.
+                    e.Cancel = _viewModel.IsModified;
                 }
                 else if (result == MessageBoxResult.Cancel)
                 {
