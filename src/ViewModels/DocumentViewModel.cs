@@ -3,9 +3,9 @@
  * positions. It also exposes commands for new, open, save, save-as, HTML export and print. Any
  * change to Content marks the document modified and raises ContentChanged, so New and Open reset
  * the flag afterwards and then raise DocumentLoaded for listeners to refresh. SaveDocument hands
- * over to SaveDocumentAs when there is no path, and New and Open read IsModified after saving to
- * learn whether the save worked. Editor scroll changes are copied to the preview position under
- * the IsSyncingScroll guard, and Print only raises PrintRequested.
+ * over to SaveDocumentAs when there is no path, and SaveChangesBefore reads IsModified after
+ * saving to learn whether the save worked. Editor scroll changes are copied to the preview
+ * position under the IsSyncingScroll guard, and Print only raises PrintRequested.
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -59,13 +59,16 @@ public partial class DocumentViewModel : ObservableObject
     public event EventHandler? ScrollPositionChanged;
     public event EventHandler? PrintRequested;
 
-    [RelayCommand]
-    private void NewDocument()
+    /// <summary>
+    /// Asks whether to save unsaved edits before New or Open replaces the document; false means
+    /// stop, because the user cancelled or the save did not happen.
+    /// </summary>
+    private bool SaveChangesBefore(string action)
     {
         if (IsModified)
         {
             var result = System.Windows.MessageBox.Show(
-                "Do you want to save changes before creating a new document?",
+                $"Do you want to save changes before {action}?",
                 "MISATOR MarkdownEditor",
                 System.Windows.MessageBoxButton.YesNoCancel,
                 System.Windows.MessageBoxImage.Question);
@@ -73,15 +76,23 @@ public partial class DocumentViewModel : ObservableObject
             if (result == System.Windows.MessageBoxResult.Yes)
             {
                 // SaveDocument reports failure only by leaving IsModified true, for example when
-                // the save-as dialog is cancelled or the write throws; in that case the new
-                // document is abandoned so the unsaved text is kept.
+                // the save-as dialog is cancelled or the write throws; in that case the caller
+                // stops so the unsaved text is kept.
                 SaveDocument();
                 if (IsModified)
-                    return;
+                    return false;
             }
             else if (result == System.Windows.MessageBoxResult.Cancel)
-                return;
+                return false;
         }
+        return true;
+    }
+
+    [RelayCommand]
+    private void NewDocument()
+    {
+        if (!SaveChangesBefore("creating a new document"))
+            return;
 
         // Assigning Content runs OnContentChanged, which sets IsModified to true, so the flag must
         // be cleared after this line, not before it.
@@ -95,24 +106,8 @@ public partial class DocumentViewModel : ObservableObject
     [RelayCommand]
     private void OpenDocument()
     {
-        // The same save prompt as NewDocument, so opening a file does not drop unsaved edits.
-        if (IsModified)
-        {
-            var result = System.Windows.MessageBox.Show(
-                "Do you want to save changes before opening another document?",
-                "MISATOR MarkdownEditor",
-                System.Windows.MessageBoxButton.YesNoCancel,
-                System.Windows.MessageBoxImage.Question);
-
-            if (result == System.Windows.MessageBoxResult.Yes)
-            {
-                SaveDocument();
-                if (IsModified)
-                    return;
-            }
-            else if (result == System.Windows.MessageBoxResult.Cancel)
-                return;
-        }
+        if (!SaveChangesBefore("opening another document"))
+            return;
 
         var dialog = new OpenFileDialog
         {
