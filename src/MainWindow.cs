@@ -221,8 +221,7 @@ namespace MarkMermaid
         {
             // Escapes the string for a JS literal and also escapes U+2028/U+2029 (line
             // separators) so they can't terminate the JS statement when injected as source.
-            var result = System.Text.Json.JsonSerializer.Serialize(value);
-            return result;
+            return System.Text.Json.JsonSerializer.Serialize(value);
         }
 
         private async void SetEditorContent(string content)
