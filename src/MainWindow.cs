@@ -287,25 +287,7 @@ namespace MarkMermaid
 
         private void MainWindow_Closing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (_viewModel.IsModified)
-            {
-                var result = MessageBox.Show(
-                    "Do you want to save changes before closing?",
-                    "MISATOR MarkdownEditor",
-                    MessageBoxButton.YesNoCancel,
-                    MessageBoxImage.Question);
-
-                if (result == MessageBoxResult.Yes)
-                {
-                    _viewModel.SaveDocumentCommand.Execute(null);
-                    // A failed or cancelled save leaves IsModified set; keep the window open then.
-                    e.Cancel = _viewModel.IsModified;
-                }
-                else if (result == MessageBoxResult.Cancel)
-                {
-                    e.Cancel = true;
-                }
-            }
+            e.Cancel = !_viewModel.SaveChangesBefore("closing");
         }
 
         private void Exit_Click(object? sender, RoutedEventArgs e)

@@ -60,10 +60,10 @@ public partial class DocumentViewModel : ObservableObject
     public event EventHandler? PrintRequested;
 
     /// <summary>
-    /// Asks whether to save unsaved edits before New or Open replaces the document; false means
-    /// stop, because the user cancelled or the save did not happen.
+    /// Asks whether to save unsaved edits before New, Open or closing the window discards them;
+    /// false means stop, because the user cancelled or the save did not happen.
     /// </summary>
-    private bool SaveChangesBefore(string action)
+    public bool SaveChangesBefore(string action)
     {
         if (IsModified)
         {
