@@ -82,7 +82,8 @@ namespace MarkMermaid
             {
                 var isDark = ThemeManager.CurrentTheme == AppTheme.Dark;
                 var mermaidTheme = ThemeManager.GetMermaidTheme();
-                await PreviewWebView.CoreWebView2.ExecuteScriptAsync($"setTheme({(isDark ? "true" : "false")}, '{mermaidTheme}')");
+                var highlightTheme = ThemeManager.GetHighlightTheme();
+                await PreviewWebView.CoreWebView2.ExecuteScriptAsync($"setTheme({(isDark ? "true" : "false")}, '{mermaidTheme}', '{highlightTheme}')");
                 // Trigger preview reload to apply mermaid theme changes
                 UpdatePreview(_viewModel.Content);
             }
@@ -581,9 +582,9 @@ namespace MarkMermaid
             window.scrollTo(0, top);
         }
 
-        function setTheme(isDark, mermaidTheme) {
+        function setTheme(isDark, mermaidTheme, highlightTheme) {
             document.body.className = isDark ? 'dark' : 'light';
-            document.getElementById('hljs-theme').href = 'https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/styles/' + (isDark ? 'github-dark' : 'github') + '.min.css';
+            document.getElementById('hljs-theme').href = 'https://cdnjs.cloudflare.com/ajax/libs/highlight.js/11.9.0/styles/' + highlightTheme + '.min.css';
             mermaid.initialize({ startOnLoad: false, theme: mermaidTheme });
         }
     </script>
